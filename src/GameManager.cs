@@ -5,6 +5,7 @@ using DG.Tweening;
 using System.Collections.Generic;
 using UnityEngine.Purchasing;
 using UnityEngine.Analytics;
+using Dreamteck.Splines;
 
 
 public class GameManager : MonoBehaviour

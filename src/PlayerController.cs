@@ -45,6 +45,7 @@ public class PlayerController : MonoBehaviour
     private float difficultyScale = 1f;
 
     public ParticleSystem perfectHitParticles;
+    public RingAnimate boostRing;
     public static PlayerController instance;
 
     public bool hitPerfect;
@@ -713,6 +714,7 @@ public class PlayerController : MonoBehaviour
 
     void AnimateBoostRings()
     {
+        boostRing.Animate();
     }
 
     public void SetBoost(bool boost)
