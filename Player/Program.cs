@@ -62,9 +62,11 @@ public static class Program
         return b != null;
     }
 
-    /// <summary>Drags the skin list so that its n-th button sits at the centre of the screen.</summary>
+    /// <summary>Drags the skin list so that its n-th button sits at the centre of the screen. A drag
+    /// takes a frame, so buttons that a click replaced are gone by then.</summary>
     public static void Scroll(int n)
     {
+        Engine.Frame();
         HorizontalLayoutGroup list = Engine.Objects.Select(o => o.GetComponent<HorizontalLayoutGroup>()).FirstOrDefault(h => h != null && h.isActiveAndEnabled);
         Transform[] items = list == null ? new Transform[0] : list.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray();
         if (n < 0 || n >= items.Length)

@@ -69,7 +69,7 @@ public static class Scenes
 
         // The ball, its sphere, particles and shadow.
         GameObject ball = new GameObject("Ball");
-        ball.transform.position = new Vector3(0, -1.6f, 3);
+        ball.transform.position = new Vector3(0, -1.3f, 1);
         ball.AddComponent<Rigidbody>();
         ball.AddComponent<SphereCollider>().radius = 0.5f;
         PlayerController pc = ball.AddComponent<PlayerController>();
@@ -91,7 +91,6 @@ public static class Scenes
         camera.AddComponent<Camera>().backgroundColor = new Color(0.55f, 0.8f, 0.95f);
         camera.AddComponent<CameraController>().target = ball.transform;
 
-        new GameObject("FeverManager").AddComponent<FeverManager>();
         GameObject ring = new GameObject("BoostRing");
         ring.AddComponent<SpriteRenderer>().sprite = Resources.Load<Sprite>("Ring");
         pc.boostRing = ring.AddComponent<RingAnimate>();
@@ -148,6 +147,7 @@ public static class Scenes
         gm.deathOverlay.color = new Color(1, 0, 0, 0);
         gm.scorePopupText = Label("ScorePopup", canvas, 540, 1550, "");
         gm.perfectPopupText = Label("PerfectPopup", canvas, 540, 1450, "");
+        new GameObject("FeverManager").AddComponent<FeverManager>().feverBar = Node("FeverBar", canvas, 540, 1650).AddComponent<Image>();
         gm.currencyDisplay = (RectTransform)Label("CurrencyDisplay", canvas, 900, 150, "0").transform;
 
         gm.tutorial = ButtonNode("Tutorial", canvas, 540, 960, gm.StartGame).gameObject;
@@ -219,6 +219,16 @@ public static class Scenes
         skins.popupUseButton = ButtonNode("PopupUse", skins.popup.transform, -200, -350, skins.PopupUse);
         skins.popupOkButton = ButtonNode("PopupOk", skins.popup.transform, 200, -350, skins.HidePopup);
         skins.popup.SetActive(false);
+
+        if (ABTestManager.TestingLevels)
+        {
+            LevelButton level = ButtonNode("LevelButton", canvas, 540, 400, null).gameObject.AddComponent<LevelButton>();
+            level.completedSprite = Resources.Load<Sprite>("UI/LevelCompleted");
+            level.notCompletedSprite = Resources.Load<Sprite>("UI/LevelNotCompleted");
+            level.leveNumberText = Label("LevelNumber", level.transform, 0, 0, "");
+            level.newImg = Node("New", level.transform, 80, 80);
+            level.completedImg = Node("Completed", level.transform, -80, 80);
+        }
 
         GameObject skinButton = Node("SkinButton", null);
         ((RectTransform)skinButton.transform).sizeDelta = new Vector2(300, 300);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Skips fill the fever points. The skip that reaches pointsToFever starts fever at once, so the
@@ -11,6 +12,10 @@ public class FeverManager : MonoBehaviour
 
     public int pointsToFever = 4;
     public float feverDuration = 4f;
+    /// <summary>
+    /// Fills with the points, then empties as the fever's time runs out.
+    /// </summary>
+    public Image feverBar;
 
     private int points = 0;
     private bool inFever = false;
@@ -20,6 +25,7 @@ public class FeverManager : MonoBehaviour
     void Awake()
     {
         Instance = this;
+        feverBar.fillAmount = 0;
     }
 
     public void IncPoints(int n)
@@ -30,6 +36,7 @@ public class FeverManager : MonoBehaviour
             return;
         }
         points += n;
+        feverBar.fillAmount = Mathf.Min(1f, (float)points / pointsToFever);
         if (points >= pointsToFever)
         {
             inFever = true;
@@ -56,6 +63,7 @@ public class FeverManager : MonoBehaviour
             return;
         }
         timeLeft -= Time.deltaTime;
+        feverBar.fillAmount = Mathf.Max(0f, timeLeft / feverDuration);
         if (timeLeft <= 0)
         {
             isTiming = false;

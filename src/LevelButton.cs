@@ -24,7 +24,8 @@ public class LevelButton : MonoBehaviour {
 
     void Start ()
     {
-
+        // Shows the level to play next: the first one not yet completed.
+        Setup(LevelManager.instance.levels[Mathf.Min(LevelManager.instance.GetNumberCompleted(), LevelManager.instance.levels.Count - 1)]);
     }
 	
     public void Setup(Level level)

@@ -38,6 +38,10 @@ public static class PlayerRun
         return output;
     }
 
+    /// <summary>Saved PlayerPrefs, as an earlier launch would have left them.</summary>
+    public static void Prefs(string dataDir, string key, int value) =>
+        File.WriteAllText(Path.Combine(dataDir, "PlayerPrefs.json"), "{\"" + key + "\":[\"i\",\"" + value + "\"]}");
+
     /// <summary>The last screen that the run printed.</summary>
     public static string LastScreen(string output) => output.Substring(output.LastIndexOf("--- screen", StringComparison.Ordinal));
 }
