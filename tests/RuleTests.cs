@@ -256,4 +256,50 @@ public class RuleTests
             PlayerPrefs.DeleteKey("VoodooSauce.Premium");
         }
     }
+    [Fact]
+    public void FeverManager_StartsAtItsThresholdAndEndsAfterItsTime()
+    {
+        Session.NewRound();
+        Session.Click("Tutorial");
+        Color normal = Camera.main.backgroundColor;
+        FeverManager fever = FeverManager.Instance;
+        for (int i = 1; i < fever.pointsToFever; i++) fever.IncPoints(1);
+        Assert.Equal(normal, Camera.main.backgroundColor);
+        fever.IncPoints(1);
+        Assert.NotEqual(normal, Camera.main.backgroundColor);
+        Engine.Frames(100);
+        Assert.NotEqual(normal, Camera.main.backgroundColor);
+        fever.SetAnimationComplete();
+        Engine.Frames((int)(fever.feverDuration / 0.02f) - 2);
+        Assert.NotEqual(normal, Camera.main.backgroundColor);
+        Engine.Frames(3);
+        Assert.Equal(normal, Camera.main.backgroundColor);
+        Assert.Equal(0, Session.Find<UnityEngine.UI.Image>("FeverBar").fillAmount);
+        fever.IncPoints(fever.pointsToFever - 1);
+        Assert.Equal(normal, Camera.main.backgroundColor);
+    }
+
+    static int[] GateNumbers()
+    {
+        var numbers = new System.Collections.Generic.List<int>();
+        foreach (GameObject o in Engine.Objects) if (o.GetComponent<Checkpoint>() != null) numbers.Add(o.GetComponent<Checkpoint>().number);
+        return numbers.ToArray();
+    }
+
+    [Fact]
+    public void SplineController_NumbersGatesAcrossChunksFromResetAndPointsAhead()
+    {
+        Session.NewRound();
+        for (int round = 0; round < 2; round++, Session.NewRound())
+        {
+            int[] numbers = GateNumbers();
+            Assert.True(numbers.Length > 10);
+            for (int i = 0; i < numbers.Length; i++) Assert.Equal(i + 1, numbers[i]);
+        }
+        Vector3 p = SplineController.GetNextPoint(new Vector3(0, -2, 0));
+        Assert.Equal(new Vector3(0, -6, 25), p);
+        Vector3 next = SplineController.GetNextPoint(p + Vector3.forward * 0.5f);
+        Assert.True(next.z > p.z + 5);
+        Assert.Equal(next, SplineController.GetNextPoint(Vector3.Lerp(p, next, 0.6f)));
+    }
 }
