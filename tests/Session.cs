@@ -8,8 +8,10 @@ public static class Session
 {
     static bool booted;
 
-    public static GameManager NewRound()
+    /// <summary>A new round on a road laid from the given seed.</summary>
+    public static GameManager NewRound(int seed = 1)
     {
+        Random.InitState(seed);
         if (!booted)
         {
             booted = true;
