@@ -140,7 +140,6 @@ namespace UnityEngine
         public static void Frames(int n) { for (int i = 0; i < n && !QuitRequested; i++) Frame(); }
 
         internal static void AddInvoke(MonoBehaviour mb, string name, float delay) => invokes.Add((mb, name, Time.time + delay));
-        internal static void CancelInvokes(MonoBehaviour mb) => invokes.RemoveAll(i => i.mb == mb);
 
         internal static void QueueDestroy(Object o) => pendingDestroy.Add(o);
 
@@ -251,7 +250,6 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float timeScale = 1;
         public static float deltaTime => 0.02f * timeScale;
-        public static float unscaledDeltaTime => 0.02f;
         public static float fixedDeltaTime => 0.02f;
         public static int frameCount { get; internal set; }
     }
@@ -280,7 +278,6 @@ namespace UnityEngine
         public static string persistentDataPath { get; set; } =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TwistingRoad");
         public static int targetFrameRate;
-        public static bool isPlaying => true;
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
         public static void Quit() => Engine.Quit();
     }
@@ -288,10 +285,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("WARNING: " + message);
         public static void LogError(object message) => Console.WriteLine("ERROR: " + message);
         public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
     }
 
     /// <summary>Kept in memory; Save() and quitting write them to a file in persistentDataPath, read at first use.</summary>
@@ -319,14 +314,11 @@ namespace UnityEngine
 
         static string Get(string key, string type) => Prefs.TryGetValue(key, out string[] v) && v[0] == type ? v[1] : null;
         public static int GetInt(string key, int d = 0) => Get(key, "i") is string s ? int.Parse(s) : d;
-        public static float GetFloat(string key, float d = 0) => Get(key, "f") is string s ? float.Parse(s, System.Globalization.CultureInfo.InvariantCulture) : d;
         public static string GetString(string key, string d = "") => Get(key, "s") ?? d;
         public static void SetInt(string key, int v) => Prefs[key] = new[] { "i", v.ToString() };
-        public static void SetFloat(string key, float v) => Prefs[key] = new[] { "f", v.ToString(System.Globalization.CultureInfo.InvariantCulture) };
         public static void SetString(string key, string v) => Prefs[key] = new[] { "s", v };
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
         public static void DeleteKey(string key) => Prefs.Remove(key);
-        public static void DeleteAll() => Prefs.Clear();
         public static void Save()
         {
             Directory.CreateDirectory(Application.persistentDataPath);

@@ -25,7 +25,6 @@ namespace UnityEngine
         public override string ToString() => name;
 
         public static void Destroy(Object o, float t = 0) { if (!ReferenceEquals(o, null)) Engine.QueueDestroy(o); }
-        public static void DestroyImmediate(Object o) { if (!ReferenceEquals(o, null)) Engine.DestroyNow(o); }
 
         public static void DontDestroyOnLoad(Object o)
         {
@@ -67,7 +66,6 @@ namespace UnityEngine
         public bool activeSelf => activeSelfValue;
         public bool activeInHierarchy => activeSelfValue && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         internal bool IsPrefab => prefab || (transform.parent != null && transform.parent.gameObject.IsPrefab);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -133,7 +131,6 @@ namespace UnityEngine
     {
         internal bool awoken, started;
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time);
-        public void CancelInvoke() => Engine.CancelInvokes(this);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -147,8 +144,6 @@ namespace UnityEngine
 
         public Transform parent { get => parentValue; set => SetParent(value, true); }
         public Transform root => parentValue == null ? this : parentValue.root;
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public void SetParent(Transform p, bool worldPositionStays = true)
@@ -192,7 +187,6 @@ namespace UnityEngine
             return new Vector3(l.x / s.x, l.y / s.y, l.z / s.z);
         }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
         public void Rotate(Vector3 e) => Rotate(e.x, e.y, e.z);

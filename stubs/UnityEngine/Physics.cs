@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         public bool isTrigger;
         public bool enabled = true;
-        public Rigidbody attachedRigidbody => GetComponent<Rigidbody>();
 
         internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy && !gameObject.IsPrefab;
         /// <summary>The point of the collider nearest to p (p itself when inside).</summary>

@@ -76,7 +76,6 @@ namespace UnityEngine
         public float rateOverTime;
         public void Emit(int count) => emitted += count;
         public void Play() { }
-        public void Stop() { }
         public EmissionModule emission => new EmissionModule { system = this };
 
         public struct EmissionModule
