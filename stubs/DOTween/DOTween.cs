@@ -26,12 +26,12 @@ namespace DG.Tweening
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
-            return Tweener.Create(null, getter, setter, endValue, duration, (a, b, e) => a + (b - a) * e, (a, b) => a + b);
+            return ShortcutExtensions.Float(null, getter, setter, endValue, duration);
         }
 
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration)
         {
-            return Tweener.Create(null, getter, setter, endValue, duration, (a, b, e) => a + (b - a) * e, (a, b) => a + b);
+            return ShortcutExtensions.Vector(null, getter, setter, endValue, duration);
         }
 
         public static Sequence Sequence()

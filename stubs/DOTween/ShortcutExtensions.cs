@@ -36,12 +36,12 @@ namespace DG.Tweening
 
     public static class ShortcutExtensions
     {
-        static Tweener Float(object target, DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
+        internal static Tweener Float(object target, DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration)
         {
             return Tweener.Create(target, getter, setter, endValue, duration, (a, b, e) => a + (b - a) * e, (a, b) => a + b);
         }
 
-        static Tweener Vector(object target, DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration, bool snapping = false)
+        internal static Tweener Vector(object target, DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration, bool snapping = false)
         {
             DOSetter<Vector3> set = snapping
                 ? v => setter(new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z)))

@@ -43,10 +43,7 @@ namespace Dreamteck.Splines
             int n = pointCount;
             if (n == 0) return Vector3.zero;
             if (n == 1) return points[0].position;
-            int i;
-            float t;
-            Locate(percent, out i, out t);
-            Vector3 p0 = Control(i - 1), p1 = points[i].position, p2 = points[i + 1].position, p3 = Control(i + 2);
+            float t = Segment(percent, out Vector3 p0, out Vector3 p1, out Vector3 p2, out Vector3 p3);
             float t2 = t * t, t3 = t2 * t;
             return 0.5f * (2f * p1 + (p2 - p0) * t + (2f * p0 - 5f * p1 + 4f * p2 - p3) * t2 + (3f * p1 - p0 - 3f * p2 + p3) * t3);
         }
@@ -58,10 +55,7 @@ namespace Dreamteck.Splines
         {
             int n = pointCount;
             if (n < 2) return Vector3.forward;
-            int i;
-            float t;
-            Locate(percent, out i, out t);
-            Vector3 p0 = Control(i - 1), p1 = points[i].position, p2 = points[i + 1].position, p3 = Control(i + 2);
+            float t = Segment(percent, out Vector3 p0, out Vector3 p1, out Vector3 p2, out Vector3 p3);
             Vector3 d = 0.5f * ((p2 - p0) + 2f * (2f * p0 - 5f * p1 + 4f * p2 - p3) * t + 3f * (3f * p1 - p0 - 3f * p2 + p3) * t * t);
             if (d.sqrMagnitude < 1e-8f) d = p2 - p1;
             return d.normalized;
@@ -136,6 +130,19 @@ namespace Dreamteck.Splines
             double x = System.Math.Min(1.0, System.Math.Max(0.0, percent)) * segments;
             segment = System.Math.Min(segments - 1, (int)System.Math.Floor(x));
             t = (float)(x - segment);
+        }
+
+        // The four control points of the segment that percent falls in, and the position within it.
+        private float Segment(double percent, out Vector3 p0, out Vector3 p1, out Vector3 p2, out Vector3 p3)
+        {
+            int i;
+            float t;
+            Locate(percent, out i, out t);
+            p0 = Control(i - 1);
+            p1 = points[i].position;
+            p2 = points[i + 1].position;
+            p3 = Control(i + 2);
+            return t;
         }
 
         // Control point i; past either end the curve is extended straight.

@@ -20,6 +20,13 @@ namespace UnityEngine
         internal abstract float RayHit(Vector3 o, Vector3 d, float max, out Vector3 normal);
         internal abstract (Vector3 min, Vector3 max) Bounds();
 
+        /// <summary>Whether the box from min to max meets the collider's bounds.</summary>
+        internal bool BoundsTouch(Vector3 min, Vector3 max)
+        {
+            var (bmin, bmax) = Bounds();
+            return max.x >= bmin.x && min.x <= bmax.x && max.y >= bmin.y && min.y <= bmax.y && max.z >= bmin.z && min.z <= bmax.z;
+        }
+
         /// <summary>First distance along d at which a sphere of radius r touches the convex shape.</summary>
         internal static float Sweep(Func<Vector3, Vector3> closest, Vector3 o, Vector3 d, float r, float max)
         {
@@ -320,11 +327,8 @@ namespace UnityEngine
             if (float.IsInfinity(maxDistance)) maxDistance = 1000;
             foreach (Collider c in Live(layerMask))
             {
-                var (bmin, bmax) = c.Bounds();
                 Vector3 e = Vector3.one * radius, end = origin + d * maxDistance;
-                if (Math.Max(origin.x, end.x) + e.x < bmin.x || Math.Min(origin.x, end.x) - e.x > bmax.x ||
-                    Math.Max(origin.y, end.y) + e.y < bmin.y || Math.Min(origin.y, end.y) - e.y > bmax.y ||
-                    Math.Max(origin.z, end.z) + e.z < bmin.z || Math.Min(origin.z, end.z) - e.z > bmax.z) continue;
+                if (!c.BoundsTouch(BoxCollider.Vector3Min(origin, end) - e, BoxCollider.Vector3Max(origin, end) + e)) continue;
                 float t = c.SphereHit(origin, d, radius, maxDistance, out Vector3 p);
                 if (t >= 0 && (best < 0 || t < best))
                 {
@@ -351,8 +355,7 @@ namespace UnityEngine
                     foreach (Collider o in all)
                     {
                         if (o.gameObject == rb.gameObject) continue;
-                        var (bmin, bmax) = o.Bounds();
-                        if (c.x + r < bmin.x || c.x - r > bmax.x || c.y + r < bmin.y || c.y - r > bmax.y || c.z + r < bmin.z || c.z - r > bmax.z) continue;
+                        if (!o.BoundsTouch(c - Vector3.one * r, c + Vector3.one * r)) continue;
                         Vector3 p = o.Closest(c);
                         if ((p - c).magnitude > r) continue;
                         now.Add((s, o));
