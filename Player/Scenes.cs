@@ -166,10 +166,10 @@ public static class Scenes
         gm.EndGameLoadSpinner.AddComponent<Spinner>();
         gm.EndGameText = Label("EndGameText", gm.gameOverPopup.transform, 0, -600, "", false).gameObject;
 
-        gm.continuePrompt = Node("ContinuePrompt", canvas, 540, 960, false);
+        gm.continuePrompt = Node("ContinuePrompt", gm.gameOverPopup.transform, 0, 0, false);
         Label("ContinueTitle", gm.continuePrompt.transform, 0, 100, "CONTINUE?");
         ButtonNode("Continue", gm.continuePrompt.transform, 0, 0, gm.Continue);
-        ButtonNode("NoThanks", gm.continuePrompt.transform, 0, -150, gm.ContinueSkipOrTimeout);
+        ButtonNode("NoThanks", gm.continuePrompt.transform, 0, -150, gm.ContinueSkipOrTimeout).onClick.AddListener(() => gm.continuePrompt.SetActive(false));
         gm.continueOverlay = ButtonNode("ContinueOverlay", canvas, 540, 960, gm.ContinueGame, false).gameObject;
         Label("ContinueText", gm.continueOverlay.transform, 0, -300, "TAP TO CONTINUE");
 

@@ -52,9 +52,14 @@ public class JobTests
         Assert.Contains("ContinuePrompt/Continue", screens[1]);
         Assert.Contains("ContinueOverlay", screens[2]);
         Assert.DoesNotContain("GameOverPopup", screens[2]);
+        Assert.DoesNotContain("ContinuePrompt", screens[2]);
         Assert.DoesNotContain("ContinueOverlay", screens[3]);
+        Assert.DoesNotContain("ContinuePrompt", screens[3]);
         Assert.Contains("GameOverPopup/Retry", screens[4]);
         Assert.DoesNotContain("ContinuePrompt", screens[4]);
+        string declined = PlayerRun.LastScreen(PlayerRun.Run(PlayerRun.NewDataDir(), Start + Die + "click NoThanks;screen"));
+        Assert.Contains("GameOverPopup/Retry", declined);
+        Assert.DoesNotContain("ContinuePrompt", declined);
     }
 
     [Fact]
