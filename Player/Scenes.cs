@@ -125,7 +125,6 @@ public static class Scenes
         SplineController sc = chunk.AddComponent<SplineController>();
         sc.sc = chunk.AddComponent<SplineComputer>();
         chunk.AddComponent<PathGenerator>();
-        chunk.AddComponent<MeshFilter>();
         chunk.AddComponent<MeshRenderer>().sharedMaterial = roadMat;
         chunk.AddComponent<MeshCollider>();
         sc.gatePrefab = gate;

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -246,14 +247,20 @@ public class RuleTests
     {
         foreach (string id in new[] { "twistyroad.removeads", "TwistyRoad.RemoveAds" })
         {
-            GameManager gm = Session.NewRound();
-            VoodooSauce.CompletePurchaseForTest("other.product");
-            Assert.False(VoodooSauce.IsPremium());
-            Assert.True(gm.removeAdsButton.activeSelf);
-            VoodooSauce.CompletePurchaseForTest(id);
-            Assert.True(VoodooSauce.IsPremium());
-            Assert.False(gm.removeAdsButton.activeSelf);
-            PlayerPrefs.DeleteKey("VoodooSauce.Premium");
+            try
+            {
+                GameManager gm = Session.NewRound();
+                VoodooSauce.CompletePurchaseForTest("other.product");
+                Assert.False(VoodooSauce.IsPremium());
+                Assert.True(gm.removeAdsButton.activeSelf);
+                VoodooSauce.CompletePurchaseForTest(id);
+                Assert.True(VoodooSauce.IsPremium());
+                Assert.False(gm.removeAdsButton.activeSelf);
+            }
+            finally
+            {
+                typeof(VoodooSauce).GetField("premium", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            }
         }
     }
     [Fact]

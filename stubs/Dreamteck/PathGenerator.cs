@@ -1,5 +1,5 @@
 // Stand-in for the Dreamteck Splines plug-in: the path mesh generator. Builds a flat ribbon `size` wide along the spline
-// between clipFrom and clipTo, facing the points' normals, into the object's MeshFilter and MeshCollider.
+// between clipFrom and clipTo, facing the points' normals, into the object's MeshCollider.
 using UnityEngine;
 
 namespace Dreamteck.Splines
@@ -25,21 +25,14 @@ namespace Dreamteck.Splines
             int samples = Mathf.Max(2, Mathf.CeilToInt((float)((to - from) * (s.pointCount - 1) * samplesPerSegment)) + 1);
 
             Vector3[] vertices = new Vector3[samples * 2];
-            Vector2[] uv = new Vector2[samples * 2];
             int[] triangles = new int[(samples - 1) * 6];
-            float length = 0;
-            Vector3 previous = Vector3.zero;
             for (int i = 0; i < samples; i++)
             {
                 double p = from + (to - from) * i / (samples - 1);
                 Vector3 center = s.EvaluatePosition(p);
                 Vector3 right = Vector3.Cross(s.EvaluateNormal(p), s.EvaluateDirection(p)).normalized * (size * 0.5f);
-                if (i > 0) length += Vector3.Distance(previous, center);
-                previous = center;
                 vertices[i * 2] = transform.InverseTransformPoint(center - right);
                 vertices[i * 2 + 1] = transform.InverseTransformPoint(center + right);
-                uv[i * 2] = new Vector2(0, length / size);
-                uv[i * 2 + 1] = new Vector2(1, length / size);
             }
             // Clockwise seen from the normal's side: left, next left, next right; left, next right, right.
             for (int i = 0; i < samples - 1; i++)
@@ -55,17 +48,12 @@ namespace Dreamteck.Splines
             mesh = new Mesh();
             mesh.name = "path";
             mesh.vertices = vertices;
-            mesh.uv = uv;
             mesh.triangles = triangles;
-            mesh.RecalculateNormals();
-            mesh.RecalculateBounds();
         }
 
         protected override void PostBuild()
         {
             base.PostBuild();
-            MeshFilter filter = GetComponent<MeshFilter>();
-            if (filter != null) filter.sharedMesh = mesh;
             MeshCollider meshCollider = GetComponent<MeshCollider>();
             if (meshCollider != null) meshCollider.sharedMesh = mesh;
         }

@@ -17,8 +17,6 @@ namespace UnityEngine
         public static event Action TweenUpdate;
         public static string SceneName { get; private set; }
         public static bool QuitRequested { get; private set; }
-        /// <summary>Exceptions thrown by scripts; each is printed and the frame goes on, as in the player.</summary>
-        public static int Exceptions;
 
         internal static bool building;
         internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -91,7 +89,7 @@ namespace UnityEngine
             try { m.Invoke(b, m.GetParameters().Length == 0 ? null : args); }
             catch (TargetInvocationException e)
             {
-                Exceptions++;
+                // Printed, and the frame goes on, as in the player.
                 Console.WriteLine("Exception in " + b.GetType().Name + "." + method + ": " + e.InnerException);
             }
         }
@@ -105,7 +103,6 @@ namespace UnityEngine
         /// <summary>One frame, which is also one fixed step.</summary>
         public static void Frame()
         {
-            Time.frameCount++;
             foreach (MonoBehaviour b in components.OfType<MonoBehaviour>().ToList())
                 if (Runs(b) && !b.started)
                 {
@@ -251,10 +248,9 @@ namespace UnityEngine
         public static float timeScale = 1;
         public static float deltaTime => 0.02f * timeScale;
         public static float fixedDeltaTime => 0.02f;
-        public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None, LeftArrow, RightArrow, UpArrow, DownArrow, Space, Escape, Return, Mouse0 }
+    public enum KeyCode { LeftArrow, RightArrow }
 
     /// <summary>Set by the host: the held mouse button, its position and held keys.</summary>
     public static class Input

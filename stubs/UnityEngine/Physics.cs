@@ -11,9 +11,8 @@ namespace UnityEngine
     public abstract class Collider : Component
     {
         public bool isTrigger;
-        public bool enabled = true;
 
-        internal bool Live => !destroyed && enabled && gameObject.activeInHierarchy && !gameObject.IsPrefab;
+        internal bool Live => !destroyed && gameObject.activeInHierarchy && !gameObject.IsPrefab;
         /// <summary>The point of the collider nearest to p (p itself when inside).</summary>
         internal abstract Vector3 Closest(Vector3 p);
         /// <summary>Nearest entry of the ray, or -1; a ray starting inside does not hit.</summary>
@@ -106,10 +105,9 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center;
         public float radius = 0.5f;
 
-        internal Vector3 WorldCenter => transform.TransformPoint(center);
+        internal Vector3 WorldCenter => transform.position;
         internal float WorldRadius { get { Vector3 s = transform.lossyScale; return radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); } }
 
         internal override Vector3 Closest(Vector3 p)
@@ -258,7 +256,6 @@ namespace UnityEngine
     {
         public Vector3 velocity;
         public bool useGravity = true;
-        public bool isKinematic;
         public Vector3 position { get => transform.position; set => transform.position = value; }
     }
 
@@ -267,7 +264,6 @@ namespace UnityEngine
         public Vector3 point, normal;
         public float distance;
         public Collider collider;
-        public Transform transform => collider?.transform;
     }
 
     public struct ContactPoint
@@ -280,7 +276,6 @@ namespace UnityEngine
         /// <summary>The collider that was hit.</summary>
         public Collider other, collider;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
         public ContactPoint[] contacts;
     }
 
@@ -347,7 +342,7 @@ namespace UnityEngine
             var all = Engine.components.OfType<Collider>().Where(c => c.Live).ToList();
             foreach (Rigidbody rb in Engine.components.OfType<Rigidbody>().Where(r => !r.destroyed && r.gameObject.activeInHierarchy && !r.gameObject.IsPrefab).ToList())
             {
-                if (!rb.isKinematic) rb.transform.position += rb.velocity * Time.fixedDeltaTime;
+                rb.transform.position += rb.velocity * Time.fixedDeltaTime;
                 foreach (SphereCollider s in rb.GetComponents<SphereCollider>().Where(s => s.Live))
                 {
                     Vector3 c = s.WorldCenter;

@@ -32,17 +32,6 @@ namespace UnityEngine
         internal int version;
         public Vector3[] vertices { get => verts; set { verts = value; version++; } }
         public int[] triangles { get => tris; set { tris = value; version++; } }
-        public Vector3[] normals;
-        public Vector2[] uv;
-        public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds() { }
-    }
-
-    public class MeshFilter : Component
-    {
-        public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Renderer : Component
@@ -72,10 +61,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public int emitted;
         public float rateOverTime;
-        public void Emit(int count) => emitted += count;
-        public void Play() { }
+        public void Emit(int count) { }
         public EmissionModule emission => new EmissionModule { system = this };
 
         public struct EmissionModule

@@ -11,12 +11,11 @@ namespace UnityEngine
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1;
-        public bool interactable = true;
     }
 
     public class RectOffset
     {
-        public int left, right, top, bottom;
+        public int left, right;
     }
 
     public static class Social
@@ -100,8 +99,8 @@ namespace UnityEngine.Analytics
 
 namespace UnityEngine.Purchasing
 {
-    public enum InitializationFailureReason { PurchasingUnavailable, NoProductsAvailable, AppNotKnown }
-    public enum PurchaseFailureReason { PurchasingUnavailable, ExistingPurchasePending, ProductUnavailable, SignatureInvalid, UserCancelled, PaymentDeclined, DuplicateTransaction, Unknown }
+    public enum InitializationFailureReason { PurchasingUnavailable }
+    public enum PurchaseFailureReason { PurchasingUnavailable }
 }
 
 namespace UnityEngine.Purchasing.Security

@@ -15,13 +15,16 @@ public interface IPurchaseDelegate
 
 public static class VoodooSauce
 {
-    const string PremiumPPID = "VoodooSauce.Premium";
-
     private static IPurchaseDelegate purchaseDelegate;
 
+    // Set only by a completed purchase, for this run.
+    private static bool premium;
+
+    // There is no store to initialise, so the delegate hears that at once.
     public static void RegisterPurchaseDelegate(IPurchaseDelegate d)
     {
         purchaseDelegate = d;
+        d.OnInitializeFailure(InitializationFailureReason.PurchasingUnavailable);
     }
 
     public static void Purchase(string productId)
@@ -49,13 +52,12 @@ public static class VoodooSauce
 
     public static void EnablePremium()
     {
-        PlayerPrefs.SetInt(PremiumPPID, 1);
-        PlayerPrefs.Save();
+        premium = true;
     }
 
     public static bool IsPremium()
     {
-        return PlayerPrefs.GetInt(PremiumPPID, 0) == 1;
+        return premium;
     }
 
     public static bool IsRewardedVideoAvailable()

@@ -6,14 +6,8 @@ public class iOSHapticFeedback
 {
     public enum iOSFeedbackType
     {
-        SelectionChange,
         ImpactLight,
-        ImpactMedium,
-        ImpactHeavy,
-        Success,
-        Warning,
-        Failure,
-        None
+        ImpactMedium
     }
 
     private static iOSHapticFeedback instance;
