@@ -279,14 +279,14 @@ public class ChallengeManager : MonoBehaviour {
         if (u.unlockImage == null)
         {
             Debug.Log("MISSING! Skin shop image not found in Resources/SkinsShopImages/" + u.ID + " - loading null instead");
-            u.unlockImage = Resources.Load("SkinsShopImages/Null") as Sprite;
+            u.unlockImage = Resources.Load<Sprite>("SkinsShopImages/Null");
         }
     }
 
     /// <summary>
     /// With a second manager, Destroy(instance) removes the older component and the newer one
-    /// becomes the shared instance. DontDestroyOnLoad is applied only to the first one's
-    /// GameObject.
+    /// becomes the shared instance. DontDestroyOnLoad keeps each one's GameObject, so the shared
+    /// instance outlives the next scene load.
     /// </summary>
     void Awake ()
     {
@@ -298,6 +298,7 @@ public class ChallengeManager : MonoBehaviour {
         {
             Destroy(instance);
             instance = this;
+            DontDestroyOnLoad(gameObject);
             Debug.Log("ERROR: A duplicate Challenge Manager was created while one was already active!");
         }
     }
@@ -466,7 +467,8 @@ public class ChallengeManager : MonoBehaviour {
     {
         // emptyUnlock goes into unlocks first. So FindByID("null") returns it, it counts in
         // GetCompletePercentAll, and its Null type and reward make both bucketing loops below log
-        // for it.
+        // for it. A second manager's Start first empties the list that the first one filled.
+        unlocks.Clear();
         emptyUnlock = new Unlockable("null", "null", 0, Unlockable.Challenge.Null, Unlockable.Reward.Null, false, false, false);
         unlocks.Add(emptyUnlock);
         GamesPlayedTotal = PlayerPrefs.GetInt(GamesPlayedTotalPPID, 0);

@@ -248,7 +248,7 @@ public class GameManager : MonoBehaviour
                 scorePopupText.gameObject.SetActive(true);
                 scorePopupText.text = "+" + 1;
                 scoreSeq.Append(scorePopupText.transform.DOPunchScale(Vector3.one * 1.25f, 0.5f));
-                scoreSeq.Append(scorePopupText.transform.DOMove(perfectPopupStartPos + Vector3.up * 25, 0.5f, false));
+                scoreSeq.Append(scorePopupText.transform.DOMove(scorePopupStartPos + Vector3.up * 25, 0.5f, false));
                 scoreSeq.Append(scorePopupText.DOFade(0, 0.25f));
                 scoreSeq.OnComplete(() =>
                 {

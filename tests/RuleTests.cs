@@ -88,6 +88,16 @@ public class RuleTests
     }
 
     [Fact]
+    public void ChallengeManager_ASecondManagerListsEachUnlockableOnce()
+    {
+        Session.NewRound();
+        int balls = ChallengeManager.GetBallUnlockables().Count;
+        Engine.LoadScene("Setup");
+        Engine.Frames(40);
+        Assert.Equal(balls, ChallengeManager.GetBallUnlockables().Count);
+    }
+
+    [Fact]
     public void ChallengeManager_UnreadableSaveUnlocksSilentlyAndAMissingOneAnnounces()
     {
         string data = PlayerRun.NewDataDir();

@@ -1,8 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>The game run inside the test process, as Player joins it: Setup once a process (ChallengeManager
-/// lives once a process), then a fresh PlayScene for each round. Booted with the Currency and Levels cohorts,
+/// <summary>The game run inside the test process, as Player joins it: Setup once a process (as Player
+/// loads it), then a fresh PlayScene for each round. Booted with the Currency and Levels cohorts,
 /// whose unlockables exist only when they are on at the first Start.</summary>
 public static class Session
 {
