@@ -260,8 +260,6 @@ public class GameManager : MonoBehaviour
 
     void Start()
     {
-        int gamesPlayed = DataManager.GetGamesPlayed();
-
         ChallengeManager.BeginRound();
 
         Application.targetFrameRate = 60;
@@ -498,44 +496,42 @@ public class GameManager : MonoBehaviour
 
     void Update()
     {
+        if(frameCountAfterSetup >= 1 && frameCountAfterSetup < 50)
         {
-            if(frameCountAfterSetup >= 1 && frameCountAfterSetup < 50)
-            {
-                frameCountAfterSetup++;
-            }
+            frameCountAfterSetup++;
+        }
 
-            if(frameCountAfterSetup >= 5)
-            {
-                StartGameLoadSpinner.SetActive(false);
-                StartGameText.SetActive(true);
-            }
+        if(frameCountAfterSetup >= 5)
+        {
+            StartGameLoadSpinner.SetActive(false);
+            StartGameText.SetActive(true);
+        }
 
-            if(framesSinceContinue >= 0)
-            {
-                framesSinceContinue--;
-            }
+        if(framesSinceContinue >= 0)
+        {
+            framesSinceContinue--;
+        }
 
-            if ((player.transform.position - chunkEndPoint).magnitude < 400)
-            {
-                GameObject go = Instantiate(splineChunk);
-                SplineController s = go.GetComponent<SplineController>();
+        if ((player.transform.position - chunkEndPoint).magnitude < 400)
+        {
+            GameObject go = Instantiate(splineChunk);
+            SplineController s = go.GetComponent<SplineController>();
 
-                SplinePoint[] points = lastChunk.sc.GetPoints();
-                int pointCount = lastChunk.sc.pointCount;
-                s.InitializePoints(points[pointCount - 2].position, points[pointCount - 1].position, points[pointCount - 2].normal,points[pointCount - 1].normal, isGap);
-                lastChunk = s;
-                chunkEndPoint = lastChunk.sc.GetPoint(lastChunk.sc.pointCount - 1).position;
+            SplinePoint[] points = lastChunk.sc.GetPoints();
+            int pointCount = lastChunk.sc.pointCount;
+            s.InitializePoints(points[pointCount - 2].position, points[pointCount - 1].position, points[pointCount - 2].normal,points[pointCount - 1].normal, isGap);
+            lastChunk = s;
+            chunkEndPoint = lastChunk.sc.GetPoint(lastChunk.sc.pointCount - 1).position;
 
 
-                isGap = !isGap;
-            }
-            scoreText.text = score.ToString("F0");
-            deathOverlay.color = new Color(deathOverlay.color.r, deathOverlay.color.g, deathOverlay.color.b, deathPercent);
+            isGap = !isGap;
+        }
+        scoreText.text = score.ToString("F0");
+        deathOverlay.color = new Color(deathOverlay.color.r, deathOverlay.color.g, deathOverlay.color.b, deathPercent);
 
-            if (ABTestManager.TestingCurrency)
-            {
-                currencyDisplayText.text = Currency.ToString();
-            }
+        if (ABTestManager.TestingCurrency)
+        {
+            currencyDisplayText.text = Currency.ToString();
         }
     }
 

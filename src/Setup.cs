@@ -37,7 +37,6 @@ public class Setup : MonoBehaviour
     private void Start()
     {
         Application.targetFrameRate = 60;
-        var playtimeSptated = System.DateTime.Now;
 
         // Increment how many sessions the user has done
         DataManager.IncSessions();
