@@ -152,7 +152,7 @@ public class PlayerController : MonoBehaviour
         // Otherwise the placement from FixedUpdate stands.
         if (shadowMinSnapRange)
         {
-            fakeShadow.transform.position = transform.position + Vector3.down * 0 - v.normalized * 0.3f;
+            fakeShadow.transform.position = transform.position - v.normalized * 0.3f;
         }
 
     }
@@ -300,7 +300,7 @@ public class PlayerController : MonoBehaviour
                         // Near the piece's end (p > 0.994) there is no room to look ahead, so the
                         // surface normal gives the heading. Otherwise the heading runs from p to
                         // p+0.006, for example from 0.5 to 0.506.
-                        double p = spline.Project((Vector3)info.point, 3, 0, 1);
+                        double p = spline.Project(info.point, 3, 0, 1);
                         if(p > 0.994){
                             endAngle = Quaternion.LookRotation(info.normal).eulerAngles.y;
                         }else{
@@ -311,7 +311,7 @@ public class PlayerController : MonoBehaviour
                          // Reached only when the cast missed, so grounding came from
                          // detectedCollision and cachedColl is set.
                          SplineComputer spline = cachedColl.collider.gameObject.GetComponent<SplineComputer>();
-                        double p = spline.Project((Vector3)cachedColl.contacts[0].point, 3, 0, 1);
+                        double p = spline.Project(cachedColl.contacts[0].point, 3, 0, 1);
                         if(p > 0.997)
                         {
                           endAngle = Quaternion.LookRotation(cachedColl.contacts[0].normal).eulerAngles.y;
@@ -746,7 +746,7 @@ public class PlayerController : MonoBehaviour
         if (hit)
         {
             SplineComputer spline = info.collider.gameObject.GetComponent<SplineComputer>();
-            double p = spline.Project((Vector3)info.point, 3, 0, 1);
+            double p = spline.Project(info.point, 3, 0, 1);
 
 
             // The lookahead is 0.03 here, so the normal is used from p > 0.969 onward.

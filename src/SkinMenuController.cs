@@ -213,7 +213,7 @@ public class SkinMenuController : MonoBehaviour {
 		}
 
 		foreach (var item in currentUnlockables) {
-			var skinBtn = (GameObject)Instantiate (skinButtonPrefab);
+			var skinBtn = Instantiate (skinButtonPrefab);
 			skinBtn.GetComponent<SkinButton> ().Setup (item);
 			// Reparenting keeps the world scale, so the local scale is reset to keep the prefab's
 			// size under the canvas.
