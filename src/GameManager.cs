@@ -85,16 +85,16 @@ public class GameManager : MonoBehaviour
         return combo;
     }
 
-    public void SkipBonus(int s)
+    public void SkipBonus(int bonus)
     {
         if (!ABTestManager.TestingScoring)
         {
             return;
         }
 
-        s = Mathf.Clamp(s, 1, 4);
-        score += s;
-        scoreText.text = s.ToString();
+        bonus = Mathf.Clamp(bonus, 1, 4);
+        score += bonus;
+        scoreText.text = bonus.ToString();
 
         if (scoreSeq != null)
         {
@@ -112,8 +112,8 @@ public class GameManager : MonoBehaviour
         perfectPopupText.gameObject.SetActive(true);
 
 
-        scorePopupText.text = "+" + s.ToString();
-        perfectPopupText.text = LocalizationManager.instance.GetLocalizedValue(skipStrings[Mathf.Min(skipStrings.Length - 1, s - 1)]);
+        scorePopupText.text = "+" + bonus.ToString();
+        perfectPopupText.text = LocalizationManager.instance.GetLocalizedValue(skipStrings[Mathf.Min(skipStrings.Length - 1, bonus - 1)]);
 
 
         scorePopupText.transform.position = scorePopupStartPos;
@@ -162,7 +162,7 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    public void SetScore(int s, bool perfect = false)
+    public void SetScore(int points, bool perfect = false)
     {
         if (perfect && combo < 4)
         {
@@ -176,11 +176,11 @@ public class GameManager : MonoBehaviour
 
         if (!ABTestManager.TestingScoring)
         {
-            score = s;
+            score = points;
         }
         else
         {
-            score += s + combo;
+            score += points + combo;
 
             scorePopupText.transform.localScale = Vector3.one;
             perfectPopupText.transform.localScale = Vector3.one;

@@ -80,7 +80,7 @@ public class PlayerController : MonoBehaviour
     /// Airborne physics steps, with 0 meaning grounded. A landing counts as a skip only when this
     /// is above 10.
     /// </summary>
-    private int wasGrounded = 0;
+    private int airborneSteps = 0;
 
     private bool isHopping = false;
 
@@ -215,7 +215,7 @@ public class PlayerController : MonoBehaviour
         isHopping = true;
         // Starting at -20 means a fall straight after the hop needs 31 airborne steps before its
         // landing counts as a skip.
-        wasGrounded = -20;
+        airborneSteps = -20;
 
 
     }
@@ -276,7 +276,7 @@ public class PlayerController : MonoBehaviour
                 CameraController.instance.SetShake(false);
                 // A landing after more than 10 airborne steps is a skip. It awards a fever point
                 // and turns the heading toward the track.
-                if(wasGrounded > 10){
+                if(airborneSteps > 10){
                     CameraController.instance.SetShake(false);
                     float endAngle = rotationAngle;
                     landingSparks.Emit(30);
@@ -322,18 +322,18 @@ public class PlayerController : MonoBehaviour
 
                         // This wraps the turn into [-180, 180]. For example, heading 350 and
                         // target 10 give -340, which becomes +20.
-                        float startMinusEnd = endAngle - rotationAngle;
-                        startMinusEnd = startMinusEnd % 360;
-                        if (startMinusEnd > 180)
+                        float endMinusStart = endAngle - rotationAngle;
+                        endMinusStart = endMinusStart % 360;
+                        if (endMinusStart > 180)
                         {
-                            startMinusEnd -= 360;
+                            endMinusStart -= 360;
                         }
-                        else if (startMinusEnd < -180)
+                        else if (endMinusStart < -180)
                         {
-                            startMinusEnd += 360;
+                            endMinusStart += 360;
                         }
                             // Turns of 60 degrees or less leave rotationAngle untouched here.
-                            if (Mathf.Abs(startMinusEnd) > 60)
+                            if (Mathf.Abs(endMinusStart) > 60)
                             {
                                 HopOnBegin();
                                 // Both angles go to [0, 360), then one shifts by 360 so the tween
@@ -360,11 +360,11 @@ public class PlayerController : MonoBehaviour
                                     DOTween.To(() => rotationAngle, x => rotationAngle = x, endAngle, 0.5f).OnComplete(delegate{ HopOnEnd(); });
                                     transform.DOMove(transform.position + Vector3.up * 2, 0.5f).SetEase(Ease.OutCubic);
                                 }else{
-                                Vector3 c = (SplineController.GetNextPoint(transform.position)- rb.position);
-                                c = new Vector3(c.x, 0, c.z).normalized * forwardSpeed * 2;
+                                Vector3 toNextPoint = (SplineController.GetNextPoint(transform.position)- rb.position);
+                                toNextPoint = new Vector3(toNextPoint.x, 0, toNextPoint.z).normalized * forwardSpeed * 2;
 
                                 float tAngle;
-                                tAngle = Quaternion.LookRotation(c, Vector3.up).eulerAngles.y;
+                                tAngle = Quaternion.LookRotation(toNextPoint, Vector3.up).eulerAngles.y;
                                 tAngle = tAngle + 360;
                                 tAngle = tAngle % 360;
                                 if (Mathf.Abs(tAngle - rotationAngle) > 180)
@@ -391,8 +391,8 @@ public class PlayerController : MonoBehaviour
                         }else if(isBoosting)
                         {
 
-                            Vector3 c = (SplineController.GetNextPoint(transform.position)- rb.position);
-                            c = new Vector3(c.x, 0, c.z).normalized * forwardSpeed * 2;
+                            Vector3 toNextPoint = (SplineController.GetNextPoint(transform.position)- rb.position);
+                            toNextPoint = new Vector3(toNextPoint.x, 0, toNextPoint.z).normalized * forwardSpeed * 2;
                             
                             HopOnBegin();
                             rotationAngle += 360;
@@ -413,7 +413,7 @@ public class PlayerController : MonoBehaviour
 
 
                             float tAngle;
-                            tAngle = Quaternion.LookRotation(c, Vector3.up).eulerAngles.y;
+                            tAngle = Quaternion.LookRotation(toNextPoint, Vector3.up).eulerAngles.y;
                             tAngle = tAngle + 360;
                             tAngle = tAngle % 360;
                             if (Mathf.Abs(tAngle - rotationAngle) > 180)
@@ -457,7 +457,7 @@ public class PlayerController : MonoBehaviour
                 }
 
                 detectedCollision = false;
-                wasGrounded = 0;
+                airborneSteps = 0;
                 // A missed cast leaves distance at 0, so the snap that keeps the ball's center 0.3
                 // units above the contact only follows a real hit.
                 if(info.distance > 0){
@@ -499,7 +499,7 @@ public class PlayerController : MonoBehaviour
                 }
 
                 if(transform.position.y < lowestYAfterSkip){
-                wasGrounded++;
+                airborneSteps++;
                 
                 // For example, with scale 1.2 and 2.5 s since fallOffTime, time is 3 and
                 // deathPercent is 0.6 at timeToDeath 5. The camera shakes from 1.25, and Kill
@@ -517,18 +517,18 @@ public class PlayerController : MonoBehaviour
                     Kill();
                 }
                 }
-                if(wasGrounded > 40 && !restartPaused && !isBoosting)
+                if(airborneSteps > 40 && !restartPaused && !isBoosting)
                 {
                     ParticleSystem.EmissionModule emission = flyingSparks.emission;
                     // The spark rate rises by one per airborne step past 40, capped at 120.
-                    emission.rateOverTime = Mathf.Min(wasGrounded - 40, 120);
+                    emission.rateOverTime = Mathf.Min(airborneSteps - 40, 120);
                 }
             }
 
             if (!isHopping)
             {
                 rb.velocity = new Vector3(dir.x, yForce, dir.z);
-                if(wasGrounded == 0)
+                if(airborneSteps == 0)
                 {
                 // The visual spin is 15 degrees per step on the ground and 5 in the air, around
                 // the axis across the direction of travel.
@@ -545,13 +545,11 @@ public class PlayerController : MonoBehaviour
                 rb.velocity = Vector3.zero;
             }
 
-            Vector3 v = Input.mousePosition;
-
             // Pressing on the left half of the screen turns left. Arrow keys are checked
             // afterwards and add to the same step.
             if (Input.GetMouseButton(0))
             {
-                if (v.x < Screen.width / 2)
+                if (Input.mousePosition.x < Screen.width / 2)
                 {
                     rotationAngle -= turnSpeed * difficultyScale;
                     MovementCode = 1;
@@ -630,14 +628,14 @@ public class PlayerController : MonoBehaviour
                 transform.position += Vector3.down * (info2.distance - 0.3f);
             }
               
-            Vector3 l = (SplineController.GetNextPoint(transform.position)- rb.position);
-            l = new Vector3(l.x, 0, l.z).normalized * forwardSpeed * 2;
-            float yHeight = -20;
+            Vector3 toNextPoint = (SplineController.GetNextPoint(transform.position)- rb.position);
+            toNextPoint = new Vector3(toNextPoint.x, 0, toNextPoint.z).normalized * forwardSpeed * 2;
+            float ySpeed = -20;
             if (hit2)
             {
-                yHeight = -4;
+                ySpeed = -4;
             }
-            rb.velocity = new Vector3(l.x, yHeight, l.z);
+            rb.velocity = new Vector3(toNextPoint.x, ySpeed, toNextPoint.z);
             // The yaw of the velocity becomes the heading, so turning input has no lasting effect
             // while boosting.
             rotationAngle = Quaternion.LookRotation(rb.velocity, Vector3.up).eulerAngles.y;
@@ -680,7 +678,7 @@ public class PlayerController : MonoBehaviour
             }
             fallOffTime = Time.time;
             GameManager.instance.deathPercent = 0;
-            wasGrounded = 0;
+            airborneSteps = 0;
 
         }
 
