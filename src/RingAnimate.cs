@@ -14,7 +14,7 @@ public class RingAnimate : MonoBehaviour
     {
         sr = GetComponent<SpriteRenderer>();
         solidColor = sr.color;
-        // The ball starts invisible, and the original color is kept so every replay starts from
+        // The ring starts invisible, and the original color is kept so every replay starts from
         // it.
         sr.color = new Color(solidColor.r, solidColor.g, solidColor.b, 0f);
     }

@@ -21,7 +21,7 @@ public class SkinButton : MonoBehaviour {
 		this.unlockable = unlockable;
 		GetComponent<Button> ().image.sprite = unlockable.unlockImage;
 		if (unlockable.isUnlocked) {
-			GetComponent<Image> ().color = new Color (1, 1, 1, 1);
+			GetComponent<Image> ().color = Color.white;
 		} else {
 			// Locked items stay visible but are faded to 15% opacity.
 			GetComponent<Image> ().color = new Color (1, 1, 1, 0.15f);
@@ -47,7 +47,7 @@ public class SkinButton : MonoBehaviour {
 	public void RefreshIsUnlocked() {
 		
 		if (unlockable.isUnlocked) {
-			GetComponent<Image> ().color = new Color (1, 1, 1, 1);
+			GetComponent<Image> ().color = Color.white;
 		} else {
 			GetComponent<Image> ().color = new Color (1, 1, 1, 0.15f);
 		}

@@ -202,13 +202,13 @@ public class SkinMenuController : MonoBehaviour {
 		print(currentSkinType);
 
 		if (currentSkinType == SkinType.ROAD) {
-			roadButton.image.color = new Color (1, 1, 1, 1);
+			roadButton.image.color = Color.white;
 			SetCurrentUnlocks (ChallengeManager.GetRoadUnlockables());
 		} else if (currentSkinType == SkinType.GATE) {
-			gateButton.image.color = new Color (1, 1, 1, 1);
+			gateButton.image.color = Color.white;
 			SetCurrentUnlocks (ChallengeManager.GetGlassUnlockables());
 		} else {
-			ballButton.image.color = new Color (1, 1, 1, 1);
+			ballButton.image.color = Color.white;
 			SetCurrentUnlocks(ChallengeManager.GetBallUnlockables());
 		}
 
